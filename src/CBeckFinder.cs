@@ -88,7 +88,7 @@ namespace DradaRel
             try
             {
                 byte[] data = { 0x30, 0x20, 0x31, 0x20, 0x41 };
-                IPAddress address = IPAddress.Parse("255.255.255.255");
+                IPAddress address = IPAddress.Parse(broadcastAddress);
                 IPEndPoint endpoint = new IPEndPoint(address, 8001);
                 udpClient.Send(data, data.Length, endpoint);
                 Thread.Sleep(100);
@@ -183,10 +183,21 @@ namespace DradaRel
             get { return udpClient != null; }
         }
 
+        /// <summary>
+        /// The address FindControllers sends the query to.
+        /// </summary>
+        public string BroadcastAddress
+        {
+            get { return broadcastAddress; }
+            set { broadcastAddress = value; }
+        }
+
         #region private variables
         private UdpClient udpClient = null;
 
         private List<CBeckInfo> controllersList = new List<CBeckInfo>();
+
+        private string broadcastAddress = "255.255.255.255";
         #endregion
     }
 }

@@ -24,7 +24,7 @@ namespace DradaRel
              address = 0;
              objnum = 0;
              editable = true;
-             plc = !CGlobal.IsGARRANIAEldaza;
+             plc = !CGlobal.IsIVKEldaza;
          }
 
          /// <summary>

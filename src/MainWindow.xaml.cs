@@ -88,7 +88,7 @@ namespace DradaRel
             int version = 0;
             string path = AppDomain.CurrentDomain.BaseDirectory;
 #if true
-            Directory.CreateDirectory("xparams");
+            Directory.CreateDirectory(path + "xparams");
             string filePath = path + "xparams/english_49.xml";            
             if (!File.Exists(filePath))
             {

@@ -21,5 +21,11 @@ namespace DradaRel
 
         }
 
+        private void OKButtonClick_Handler(object sender, RoutedEventArgs e)
+        {
+            // Closes the dialog so ShowDialog returns true; the caller reads the radio buttons.
+            this.DialogResult = true;
+        }
+
     }
 }
