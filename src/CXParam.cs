@@ -133,7 +133,7 @@ namespace DradaRel
          /// <summary>
          /// Handles only the parameter "Visible"; for it, value must be a CXParam or the cast
          /// throws. The control is hidden while not running or when the description marks the
-         /// parameter read-only.
+         /// parameter read-only, and when the current role has no access to it.
          /// </summary>
          public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
          {
@@ -144,7 +144,7 @@ namespace DradaRel
                  if (CGlobal.CurrState.IsRunning == false || p.readOnly == true)
                      return Visibility.Hidden;
 
-                 if ((p.AccessLevel & CGlobal.Password.CurrentRole) != 0)
+                 if ((p.AccessLevel & CGlobal.Password.CurrentRole) == 0)
                      return Visibility.Hidden;
 
                  return Visibility.Visible;

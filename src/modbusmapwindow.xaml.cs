@@ -97,9 +97,9 @@ namespace DradaRel
                     }
             }
             // An unknown report name falls through the switch and shows an empty list.
-            source.BeginInit();
+            ((ISupportInitialize)source).BeginInit();
             source.DataSource = paramsList;
-            source.EndInit();
+            ((ISupportInitialize)source).EndInit();
             reportViewer.RefreshReport();
         }
 

@@ -80,7 +80,7 @@ namespace DradaRel.Tests
                 byte h = frame[0], l = frame[1];
                 Assert.False(cmd.ProcessIncomnigData(new byte[] { h, (byte)(l + 1), 0, 0, 0, 7, 7, 3, 4, 1, 2, 3, 4 }, m));
                 Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 7, 8, 3, 4, 1, 2, 3, 4 }, m));
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 3, 7, 0x83, 2 }, m));
+                Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 7, 7, 4, 4, 1, 2, 3, 4 }, m));
                 Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 5, 7, 3, 2, 0xAA, 0xBB }, m));
                 Assert.Equal(0u, m.GetUInt32(0x0102));
 
