@@ -41,11 +41,12 @@ namespace DradaRel.Controller
                         port = Convert.ToInt32(value);
                         break;
                     case "--xparams":
-                        xparamsFile = File.ReadAllBytes(value);
+                        // The controller keeps its files in windows-1251, as the program decodes them.
+                        xparamsFile = Encoding.GetEncoding(1251).GetBytes(File.ReadAllText(value));
                         xparamsVersion = Convert.ToUInt16(XDocument.Load(value).Root.Attribute("version").Value);
                         break;
                     case "--lang":
-                        langFile = File.ReadAllBytes(value);
+                        langFile = Encoding.GetEncoding(1251).GetBytes(File.ReadAllText(value));
                         break;
                     case "--type":
                         if (value == "ivk") controllerType = 0;
