@@ -29,14 +29,16 @@ namespace DradaRel
         {
             string value;
             if (firstParam.Options.Count > 0)
-                value = ((CXParam.COption)ValueComboBox.SelectedItem).Caption;
+                value = ((CXParam.COption)ValueComboBox.SelectedItem).Value;
             else
                 value = ValueTextBox.Text;
 
             List<CXParam> paramsList = new List<CXParam>();
             foreach (CXParam p in CXparams.SelectedParams)
             {
-                p.WriteValue = value;
+                // Each parameter shows the caption of its own option with that value, if it has one.
+                CXParam.COption option = p.Options.Find(x => x.Value == value);
+                p.WriteValue = option != null ? option.Caption : value;
                 paramsList.Add(p);
             }
             // WriteValue queues nothing while IsGroupWrite is set, so the whole batch goes here.

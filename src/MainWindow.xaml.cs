@@ -799,6 +799,7 @@ namespace DradaRel
                 xpResNav = xpNav.SelectSingleNode("//xparams");
                 ushort version = Convert.ToUInt16(CXML.getAttributeValue(xpResNav.SelectSingleNode("root"), "version", "0"));
                 string path = AppDomain.CurrentDomain.BaseDirectory + "xparams\\" + "xparams_" + version.ToString() + ".xml";
+                CXparams.LoadLangPack(version);
                 CXparams.XParams.LoadXparams(xpResNav);
                 groupsTreeView.UpdateLayout();
                 this.Title = string.Format("{0}, {1} №{2}", CGlobal.GetResourceValue("l_mainWindowCaption"), CGlobal.GetResourceValue("l_baseVersion"), CXparams.XParams.XVersion);
@@ -816,6 +817,7 @@ namespace DradaRel
 
                     newdoc.AppendChild(newdoc.ImportNode(node1, true));
                     
+                    Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "xparams");
                     newdoc.Save(path);
                 }
             }
@@ -1471,7 +1473,7 @@ namespace DradaRel
                     tagsListView.BeginInit();
                     CXparams.UpdateParamsList();
                     tagsListView.EndInit();
-                    startWorker(backWorker);
+                    startCurrentOperration();
                     return;
                 }
                 CGlobal.Session.RememberSession(CGlobal.Settings, operPassword, nalPassword, povPassword, CGlobal.Password.CurrentRole);
@@ -1496,6 +1498,7 @@ namespace DradaRel
             if (CommandLineClass.Configuration != "")
             {
                 OpenConfig(CommandLineClass.Configuration, false);
+                CGlobal.CurrState.ConfigPath = CommandLineClass.Configuration;
                 configOpen = true;
             }
             if (!configOpen)
@@ -1598,6 +1601,7 @@ namespace DradaRel
                 return;
             CGroup g = getGroupFromTreeView();
             param.GroupName = g.Caption + " - " + s.Caption;
+            param.Parent = s;
             
             s.ParamsList.Add(param);
             CXparams.UpdateParamsList();

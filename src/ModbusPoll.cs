@@ -86,49 +86,60 @@ namespace DradaRel
                 if (!p.ManualChanged) continue;
                 int address = p.Address - 1;
                 string value = p.Value;
-                switch (p.Type)
+                // A value that does not convert for its type is left out; the next poll shows
+                // the controller's value in its place.
+                try
                 {
-                    case "int":
-                        registers[address] = (ushort)Convert.ToInt32(getOptionValue(p, value));
-                        break;
-                    case "ulong":
-                        setUInt32(registers, address, Convert.ToUInt32(value));
-                        break;
-                    case "float":
-                        setUInt32(registers, address, (uint)BitConverter.SingleToInt32Bits((float)parseDouble(value)));
-                        break;
-                    case "double":
-                        {
-                            ulong v = (ulong)BitConverter.DoubleToInt64Bits(parseDouble(value));
-                            setUInt32(registers, address, (uint)(v >> 32));
-                            setUInt32(registers, address + 2, (uint)v);
-                        }
-                        break;
-                    case "string":
-                        {
-                            byte[] buff = new byte[p.Point * 2];
-                            byte[] text = Encoding.GetEncoding(1251).GetBytes(value);
-                            Array.Copy(text, buff, Math.Min(text.Length, buff.Length));
-                            for (int i = 0; i < p.Point; i++)
-                                registers[address + i] = (ushort)((buff[i * 2] << 8) | buff[i * 2 + 1]);
-                        }
-                        break;
-                    case "bmask":
-                        {
-                            // Same mask as updateParamsValues reads.
-                            ushort mask;
-                            if (p.Editable)
+                    switch (p.Type)
+                    {
+                        case "int":
+                            registers[address] = (ushort)Convert.ToInt32(getOptionValue(p, value));
+                            break;
+                        case "ulong":
+                            setUInt32(registers, address, Convert.ToUInt32(value));
+                            break;
+                        case "float":
+                            setUInt32(registers, address, (uint)BitConverter.SingleToInt32Bits((float)parseDouble(value)));
+                            break;
+                        case "double":
                             {
-                                mask = (ushort)(1 << p.Point);
+                                ulong v = (ulong)BitConverter.DoubleToInt64Bits(parseDouble(value));
+                                setUInt32(registers, address, (uint)(v >> 32));
+                                setUInt32(registers, address + 2, (uint)v);
                             }
-                            else mask = p.Point;
-                            ushort v;
-                            if (!registers.TryGetValue(address, out v))
-                                v = CGlobal.ModbusSpace.GetUInt16(address);
-                            if (Convert.ToInt32(getOptionValue(p, value)) == 0) v &= (ushort)~mask; else v |= mask;
-                            registers[address] = v;
-                        }
-                        break;
+                            break;
+                        case "string":
+                            {
+                                byte[] buff = new byte[p.Point * 2];
+                                byte[] text = Encoding.GetEncoding(1251).GetBytes(value);
+                                Array.Copy(text, buff, Math.Min(text.Length, buff.Length));
+                                for (int i = 0; i < p.Point; i++)
+                                    registers[address + i] = (ushort)((buff[i * 2] << 8) | buff[i * 2 + 1]);
+                            }
+                            break;
+                        case "bmask":
+                            {
+                                // Same mask as updateParamsValues reads.
+                                ushort mask;
+                                if (p.Editable)
+                                {
+                                    mask = (ushort)(1 << p.Point);
+                                }
+                                else mask = p.Point;
+                                ushort v;
+                                if (!registers.TryGetValue(address, out v))
+                                    v = CGlobal.ModbusSpace.GetUInt16(address);
+                                if (Convert.ToInt32(getOptionValue(p, value)) == 0) v &= (ushort)~mask; else v |= mask;
+                                registers[address] = v;
+                            }
+                            break;
+                    }
+                }
+                catch (FormatException)
+                {
+                }
+                catch (OverflowException)
+                {
                 }
             }
 
