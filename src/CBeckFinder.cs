@@ -158,7 +158,7 @@ namespace DradaRel
                         i = strContent.IndexOf('\0');
                         serial = strContent.Substring(0, i);
                         cbi.Name = serial;
-                        strContent = strContent.Replace(serial, "");
+                        strContent = strContent.Remove(0, serial.Length);
                         strContent = strContent.Replace("\0", "");
                         // Rtos is 6 characters starting at offset 4 of the text left after the
                         // name and NULs are removed.

@@ -29,11 +29,14 @@ namespace DradaRel.Tests
 
                 byte[] reply = enc.GetBytes("SN12345 1 10.0.0.7 255.255.255.0 10.0.0.1 Котёл 2\0IPC1V01.23\0\0");
                 byte[] again = enc.GetBytes("SN12345 0 10.0.0.8 255.0.0.0 10.0.0.2 OTHER\0IPC1V09.99\0");
+                byte[] unnamed = enc.GetBytes("SN67890 0 10.0.0.9 255.0.0.0 10.0.0.2 \0IPC1V02.00\0");
                 responder.Send(reply, reply.Length, from);
                 responder.Send(again, again.Length, from);
+                responder.Send(unnamed, unnamed.Length, from);
                 finder.FindControllers();
 
-                CBeckInfo info = Assert.Single(finder.ControllersList);
+                Assert.Equal(2, finder.ControllersList.Count);
+                CBeckInfo info = finder.ControllersList[0];
                 Assert.Equal("SN12345", info.Serial);
                 Assert.Equal("1", info.DHCP);
                 Assert.Equal("10.0.0.7", info.IP);
@@ -41,6 +44,8 @@ namespace DradaRel.Tests
                 Assert.Equal("10.0.0.1", info.Gateway);
                 Assert.Equal("Котёл 2", info.Name);
                 Assert.Equal("V01.23", info.Rtos);
+                Assert.Equal("", finder.ControllersList[1].Name);
+                Assert.Equal("V02.00", finder.ControllersList[1].Rtos);
             }
             finally
             {
