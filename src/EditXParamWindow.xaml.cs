@@ -173,8 +173,8 @@ namespace DradaRel
 
             List<CModbusRegion> list = CXparams.ModbusRegions.ToList<CModbusRegion>();
             // A region counts as taken when either end of the new range falls within its
-            // StartAddr..EndAddr, bounds included.
-            CModbusRegion a = list.Find(x => (addr >= x.StartAddr && addr <= x.EndAddr) || (endAddr >= x.StartAddr && endAddr <= x.EndAddr));
+            // StartAddr..EndAddr, bounds included, or the new range encloses it.
+            CModbusRegion a = list.Find(x => (addr >= x.StartAddr && addr <= x.EndAddr) || (endAddr >= x.StartAddr && endAddr <= x.EndAddr) || (addr <= x.StartAddr && endAddr >= x.EndAddr));
 
             if (a == null)//на границы никакого другого региона попадать не должен
             {

@@ -252,6 +252,11 @@ namespace DradaRel
             ItemsPresenter ip = sv.Content as ItemsPresenter;
             var index = tagsListView.Items.IndexOf(param);
             FrameworkElement fe = tagsListView.ItemContainerGenerator.ContainerFromItem(param) as FrameworkElement;
+            if (fe == null)
+            {
+                tagsListView.ScrollIntoView(param);
+                return;
+            }
             var point = fe.TranslatePoint(new Point(), ip);
             sv.ScrollToVerticalOffset(point.Y - fe.ActualHeight);
         }
@@ -831,6 +836,7 @@ namespace DradaRel
         private void OpenConfigHandler(object sender, RoutedEventArgs e)
         {
             string config = CAuxil.SelectFileToSaveOrOpen(false, true);
+            if (config == "") return;
             OpenConfig(config, false);
             CGlobal.CurrState.ConfigPath = config;
         }
@@ -1302,13 +1308,19 @@ namespace DradaRel
             oldPassword = pw.passwordBox.Password.ToLower();
             newPassword = pw.NewPasswordBox.Password.ToLower();
             newPassword1 = pw.RepeatNewPasswordBox.Password.ToLower();
-            if (oldPassword == "" || newPassword == "" || newPassword1 == "")
+            uint currentHash;
+            uint newHash;
+            if (oldPassword == "" || newPassword == "" || newPassword1 == "" || !UInt32.TryParse(oldPassword, out currentHash) || !UInt32.TryParse(newPassword, out newHash))
             {
+                CGlobal.CurrState.StatusString = "";
+                stopConnection();
+                channel.Disconnect();
+                CGlobal.CurrState.IsRunning = false;
                 MessageBox.Show(CGlobal.GetResourceValue("l_invalidPassword"), CGlobal.GetResourceValue("l_mainWindowCaption"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
 
-            CGlobal.Password.CurrentHash = Convert.ToUInt32(oldPassword);
+            CGlobal.Password.CurrentHash = currentHash;
             if (newPassword != newPassword1)
             {
                 CGlobal.CurrState.IsRunning = false;
@@ -1317,7 +1329,7 @@ namespace DradaRel
                 MessageBox.Show(CGlobal.GetResourceValue("l_checkPassword"), CGlobal.GetResourceValue("l_mainWindowCaption"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            CGlobal.Password.NewHash = Convert.ToUInt32(newPassword);
+            CGlobal.Password.NewHash = newHash;
             CGlobal.Session.ResetSession();
             if (user == CPassword.OPERATOR) CGlobal.Password.CurrentRole = CPassword.OperatorRole.oper; else
             if (user == CPassword.POVERITEL) CGlobal.Password.CurrentRole = CPassword.OperatorRole.pov; else
@@ -1553,6 +1565,8 @@ namespace DradaRel
 
         private void DeleteSubGroupsClick(object sender, RoutedEventArgs e)
         {
+            if (!(groupsTreeView.SelectedItem is CGroup))
+                return;
             if (MessageBox.Show(CGlobal.GetResourceValue("l_wantRemoveSubgroups"), CGlobal.GetResourceValue("l_removeSubgroups"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 return;
             CGroup g = (CGroup)groupsTreeView.SelectedItem;
@@ -1575,7 +1589,7 @@ namespace DradaRel
         private void DeleteSubGroup_Handler(object sender, RoutedEventArgs e)
         {
             CGroup g; g = getGroupFromTreeView();
-            if (g == null || !g.Editable) return;
+            if (g == null || !g.Editable || !(groupsTreeView.SelectedItem is CSubGroup)) return;
             CSubGroup s = (CSubGroup)groupsTreeView.SelectedItem;
             string msg = string.Format("{0} '{1}'?", CGlobal.GetResourceValue("l_wantRemoveSubgroup"), s.Caption);
             if (MessageBox.Show(msg, CGlobal.GetResourceValue("l_removingSubgroup"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
@@ -1585,7 +1599,7 @@ namespace DradaRel
 
         private void AddParamHandler(object sender, RoutedEventArgs e)
         {
-            if (groupsTreeView.SelectedItem == null)
+            if (!(groupsTreeView.SelectedItem is CSubGroup))
                 return;
             CSubGroup s = (CSubGroup)groupsTreeView.SelectedItem;
 
@@ -1649,7 +1663,7 @@ namespace DradaRel
 
         private void DeleteAllParamsClick_Handler(object sender, RoutedEventArgs e)
         {
-            if (groupsTreeView.SelectedItem == null) return;
+            if (!(groupsTreeView.SelectedItem is CSubGroup)) return;
             CSubGroup sg = (CSubGroup)groupsTreeView.SelectedItem;
             string msg = string.Format("{0} '{1}'?", CGlobal.GetResourceValue("l_wantRemoveParams"), sg.Caption);
             if (MessageBox.Show(msg, CGlobal.GetResourceValue("l_removeParams"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) return;

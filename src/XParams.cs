@@ -148,7 +148,7 @@ namespace DradaRel
                 }
                 else
                 {
-                    region.EndAddr = (ushort)(param.Address + param.Size - 1);
+                    region.EndAddr = Math.Max(region.EndAddr, (ushort)(param.Address + param.Size - 1));
                     i++;
                 }
             }
@@ -443,7 +443,7 @@ namespace DradaRel
             bool isEdit = CXML.attributeExists(path, "editable");
             param.SetAttributeValue("editable", isEdit.ToString());
 
-            param.SetAttributeValue("plc", isEdit.ToString());
+            param.SetAttributeValue("plc", CXML.attributeExists(path, "plc").ToString());
             param.SetAttributeValue("access", CXML.getAttributeValue(path, "access", "0"));
 
             XPathNavigator opt = null;
