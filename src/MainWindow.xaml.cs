@@ -24,7 +24,7 @@ namespace DradaRel
     public partial class MainWindow : Window
     {
         private BackgroundWorker backWorker;
-        private BackgroundWorker loadXPramsWorker;
+        private BackgroundWorker loadXParamsWorker;
         private BackgroundWorker readConfigWorker;
         private BackgroundWorker writeConfigWorker;
         private BackgroundWorker checkPasswordWorker;
@@ -47,7 +47,7 @@ namespace DradaRel
         {
             InitializeComponent();
             backWorker = (BackgroundWorker)this.FindResource("backgroundWorker");
-            loadXPramsWorker = (BackgroundWorker)this.FindResource("loadXparamsWorker");
+            loadXParamsWorker = (BackgroundWorker)this.FindResource("loadXparamsWorker");
             readConfigWorker = (BackgroundWorker)this.FindResource("readConfigWorker");
             writeConfigWorker = (BackgroundWorker)this.FindResource("writeConfigWorker");
             checkPasswordWorker = (BackgroundWorker)this.FindResource("checkPasswordWorker");
@@ -250,7 +250,6 @@ namespace DradaRel
             ScrollViewer sv = getScrollViewer(tagsListView);
             if (sv == null) return;
             ItemsPresenter ip = sv.Content as ItemsPresenter;
-            var index = tagsListView.Items.IndexOf(param);
             FrameworkElement fe = tagsListView.ItemContainerGenerator.ContainerFromItem(param) as FrameworkElement;
             if (fe == null)
             {
@@ -284,7 +283,7 @@ namespace DradaRel
             changedControllerType = false;
             timer.Start();
             CGlobal.CurrState.CurrentOperation = CCurrentState.Operation.Poll;
-            startWorker(loadXPramsWorker);
+            startWorker(loadXParamsWorker);
         }
 
         private void StartMenuItem_Click_1(object sender, RoutedEventArgs e)
@@ -373,9 +372,8 @@ namespace DradaRel
                             
                             CGlobal.CurrState.RedColor = Brushes.Gray;
                             CGlobal.CurrState.GreenColor = Brushes.Gray;
-                            byte[] buff1;
-                            buff1 = CAuxil.CreateNewBufferAndCopyData(recBuff, recBuffSize);
-                            if (!cmd.ProcessIncomnigData(buff1, mSpace))
+                            byte[] reply = CAuxil.CreateNewBufferAndCopyData(recBuff, recBuffSize);
+                            if (!cmd.ProcessIncomingData(reply, mSpace))
                             {
                                 if (errorsCounter < 2)
                                 {
@@ -445,10 +443,10 @@ namespace DradaRel
             }
             int p = 1;
             eldazaXparams = "";
-            while (!loadXPramsWorker.CancellationPending)
+            while (!loadXParamsWorker.CancellationPending)
             {
                 double n = CAuxil.Scale(0.0, 100.0, 0.0, Convert.ToDouble(pages), Convert.ToDouble(p));
-                loadXPramsWorker.ReportProgress(Convert.ToInt32(n));
+                loadXParamsWorker.ReportProgress(Convert.ToInt32(n));
                 if (p > pages)
                 {
                     break;
@@ -463,8 +461,8 @@ namespace DradaRel
                 byte[] b = mSpace.GetBufferFromModbus((ushort)fileNumber, 200);
                 Modbus.TurnBuffer(b, 0, b.Length);
                 mSpace.SetBufferToModbus(b, 0, b.Length, (ushort)fileNumber);
-                string fltStr = mSpace.GetString((ushort)fileNumber, 100);
-                eldazaXparams += fltStr;
+                string pageText = mSpace.GetString((ushort)fileNumber, 100);
+                eldazaXparams += pageText;
                 p++;
             }
             return eldazaXparams;
@@ -505,7 +503,7 @@ namespace DradaRel
             CGlobal.CurrState.StatusString = CGlobal.GetResourceValue("l_determingController");
             if (!sendReceive(channel, cmd, mSpace))
             {
-                CGlobal.CurrState.StatusString = CGlobal.GetResourceValue("l_determingFailed"); ;
+                CGlobal.CurrState.StatusString = CGlobal.GetResourceValue("l_determingFailed");
                 return false;
             }
             bool isIvk;
@@ -570,8 +568,7 @@ namespace DradaRel
 
         private void doWorkHandler(object sender, DoWorkEventArgs e)
         {
-            byte[] recBuff = new byte[255];
-            int recBuffSize = 0;
+            int commandIndex = 0;
             CGlobal.CurrState.StatusString = "";
             List<ModbusCommand> writeCommands = null;
             while (!backWorker.CancellationPending)
@@ -599,14 +596,14 @@ namespace DradaRel
                     Thread.Sleep(5);
                     continue;
                 }
-                if (recBuffSize >= readCommands.Count)
+                if (commandIndex >= readCommands.Count)
                 {
-                    recBuffSize = 0;
+                    commandIndex = 0;
                 }
-                ModbusCommand cmdd = readCommands[recBuffSize];
-                sendReceive(channel, cmdd, CGlobal.ModbusSpace);
+                ModbusCommand readCommand = readCommands[commandIndex];
+                sendReceive(channel, readCommand, CGlobal.ModbusSpace);
                 Thread.Sleep(1);
-                recBuffSize++;
+                commandIndex++;
             }
             channel.Disconnect();
             CGlobal.CurrState.IsRunning = false;
@@ -627,7 +624,7 @@ namespace DradaRel
                 channel = EthernetChannel.CreateChannel(CGlobal.Settings.IP, CGlobal.Settings.Port);
             CGlobal.CurrState.IsRunning = true;
 
-            while (!loadXPramsWorker.CancellationPending)
+            while (!loadXParamsWorker.CancellationPending)
             {
                 channel.Connect();
                 if (!channel.Connected)
@@ -644,7 +641,7 @@ namespace DradaRel
             }
         }
 
-        private void startCurrentOperration()
+        private void startCurrentOperation()
         {
             CGlobal.CurrState.StatusString = "";
             if (CXparams.XParams.XVersion != xVersion || changedControllerType)
@@ -684,7 +681,7 @@ namespace DradaRel
                 startReadWriteOperation();
         }
 
-        private void loadXPramsProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void loadXParamsProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             CGlobal.CurrState.StatusString = string.Format("{0}: {1}%", CGlobal.GetResourceValue("l_loadingBase"), e.ProgressPercentage.ToString());
         }
@@ -711,10 +708,10 @@ namespace DradaRel
             rootNode.AppendChild(xparamsElem);
 
             string xpPath = AppDomain.CurrentDomain.BaseDirectory + "xparams\\" + "xparams_" + CXparams.XParams.XVersion.ToString() + ".xml";
-            System.Xml.XmlDocument doc1 = new System.Xml.XmlDocument();
-            doc1.Load(xpPath);
-            XmlNode node1 = doc1.SelectSingleNode("root");
-            xparamsElem.AppendChild(doc.ImportNode(node1, true));
+            XmlDocument xparamsDoc = new XmlDocument();
+            xparamsDoc.Load(xpPath);
+            XmlNode xparamsRoot = xparamsDoc.SelectSingleNode("root");
+            xparamsElem.AppendChild(doc.ImportNode(xparamsRoot, true));
 
             XmlNode userElem = doc.CreateElement("element", "user", "");
             rootNode.AppendChild(userElem);
@@ -761,12 +758,12 @@ namespace DradaRel
                 }
             }
 
-            XmlDocument doc2 = CXparams.GenerateConfigXML();
+            XmlDocument configDoc = CXparams.GenerateConfigXML();
             XmlNode configElem = doc.CreateElement("element", "config", "");
             rootNode.AppendChild(configElem);
 
-            XmlNode node2 = doc2.SelectSingleNode("root");
-            configElem.AppendChild(doc.ImportNode(node2, true));
+            XmlNode configRoot = configDoc.SelectSingleNode("root");
+            configElem.AppendChild(doc.ImportNode(configRoot, true));
 
             doc.Save(path);
             CGlobal.CurrState.ConfigPath = path;
@@ -844,13 +841,12 @@ namespace DradaRel
         private void ReadConfigFromController_Handler(object sender, RoutedEventArgs e)
         {
             CGlobal.CurrState.CurrentOperation = CCurrentState.Operation.ReadConfig;
-            startWorker(loadXPramsWorker);
+            startWorker(loadXParamsWorker);
         }
 
         private void readConfigWorker_Handler(object sender, DoWorkEventArgs e)
         {
-            byte[] recBuff = new byte[255];
-            int recBuffSize = 0;
+            int commandIndex = 0;
             CGlobal.CurrState.StatusString = "";
             CGlobal.PollQueue.GenerateReadCmdList(CXparams.AllParams);
             List<ModbusCommand> readCommands = CGlobal.PollQueue.ReadList;
@@ -862,14 +858,14 @@ namespace DradaRel
                     Thread.Sleep(10);
                     continue;
                 }
-                double n = CAuxil.Scale(0.0, 100.0, 0.0, Convert.ToDouble(readCommands.Count), Convert.ToDouble(recBuffSize));
+                double n = CAuxil.Scale(0.0, 100.0, 0.0, Convert.ToDouble(readCommands.Count), Convert.ToDouble(commandIndex));
                 readConfigWorker.ReportProgress(Convert.ToInt32(n));
 
-                ModbusCommand cmdd = readCommands[recBuffSize];
-                sendReceive(channel, cmdd, CGlobal.ModbusSpace);
+                ModbusCommand cmd = readCommands[commandIndex];
+                sendReceive(channel, cmd, CGlobal.ModbusSpace);
                 Thread.Sleep(1);
-                recBuffSize++;
-                if(recBuffSize >= readCommands.Count)
+                commandIndex++;
+                if(commandIndex >= readCommands.Count)
                 {
                     break;
                 }
@@ -903,13 +899,12 @@ namespace DradaRel
         {
             CXparams.SaveConfig(writeConfigPath);
             CGlobal.CurrState.CurrentOperation = CCurrentState.Operation.WriteConfig;
-            startWorker(loadXPramsWorker);
+            startWorker(loadXParamsWorker);
         }
 
         private void writeConfigWorker_Handler(object sender, DoWorkEventArgs e)
         {
-            byte[] recBuff = new byte[255];
-            int recBuffSize = 0;
+            int commandIndex = 0;
             bool success = false;
             CGlobal.CurrState.IsWritingConfig = true;
             try
@@ -919,15 +914,14 @@ namespace DradaRel
                 List<CXParam> allParams = CXparams.AllParams;
                 foreach (CXParam p in allParams)
                 {
-                    double n = CAuxil.Scale(0.0, 100.0, 0.0, Convert.ToDouble(allParams.Count), Convert.ToDouble(recBuffSize));
                     if (p.ReadOnly || p.NoConfig || p.Value == null) continue;
                     p.WriteValue = p.Value;
                     paramsList.Add(p);
                 }
                 CGlobal.PollQueue.GenerateWriteCmdList(paramsList);
-                List<ModbusCommand> writeCommands = CGlobal.PollQueue.WriteList; ;
+                List<ModbusCommand> writeCommands = CGlobal.PollQueue.WriteList;
                 if (writeCommands == null) return;
-                recBuffSize = 0;
+                commandIndex = 0;
                 writeConfigState = 1;
                 while (!writeConfigWorker.CancellationPending)
                 {
@@ -937,18 +931,18 @@ namespace DradaRel
                         Thread.Sleep(10);
                         continue;
                     }
-                    double n = CAuxil.Scale(0.0, 100.0, 0.0, Convert.ToDouble(writeCommands.Count), Convert.ToDouble(recBuffSize));
+                    double n = CAuxil.Scale(0.0, 100.0, 0.0, Convert.ToDouble(writeCommands.Count), Convert.ToDouble(commandIndex));
                     writeConfigWorker.ReportProgress(Convert.ToInt32(n));
 
-                    ModbusCommand cmd = writeCommands[recBuffSize];
+                    ModbusCommand cmd = writeCommands[commandIndex];
                     success = sendReceive(channel, cmd, CGlobal.ModbusSpace);
                     if (!success)
                     {
                         break;
                     }
                     Thread.Sleep(1);
-                    recBuffSize++;
-                    if (recBuffSize >= writeCommands.Count)
+                    commandIndex++;
+                    if (commandIndex >= writeCommands.Count)
                     {
                         break;
                     }
@@ -995,7 +989,7 @@ namespace DradaRel
             CXparams.SelectedParams.Clear();
             foreach (object o in tagsListView.SelectedItems)
             {
-                CXParam p = (CXParam)o; ;
+                CXParam p = (CXParam)o;
                 if (p.ReadOnly)
                     continue;
                 CXparams.SelectedParams.Add(p);
@@ -1051,10 +1045,10 @@ namespace DradaRel
             List<CXParam> cpl = new List<CXParam>();
             cpl.Add(oh);
             updateParamsValues(cpl);
-            uint n1 = Convert.ToUInt32(oh.Value);
-            uint n2 = CPassword.CalculatePasswordHash(hash);
+            uint storedHash = Convert.ToUInt32(oh.Value);
+            uint passwordHash = CPassword.CalculatePasswordHash(hash);
 
-            if (n1 != n2)
+            if (storedHash != passwordHash)
             {
                 return false;
             }
@@ -1066,20 +1060,20 @@ namespace DradaRel
             }
             cpl.Clear();
 
-            uint cmd1 = 0;
+            uint level = 0;
             switch (role)
             {
                 case CPassword.OperatorRole.oper:
                     pc.WriteValue = "1";
-                    cmd1 = 1;
+                    level = 1;
                     break;
                 case CPassword.OperatorRole.pov:
                     pc.WriteValue = "2";
-                    cmd1 = 2;
+                    level = 2;
                     break;
                 case CPassword.OperatorRole.nal:
                     pc.WriteValue = "3";
-                    cmd1 = 3;
+                    level = 3;
                     break;
             }
             cpl.Add(pc);
@@ -1091,7 +1085,7 @@ namespace DradaRel
                 writeCommands = CGlobal.PollQueue.WriteList;
                 return false;
             }
-            pc.WriteValue = Convert.ToString((n2));
+            pc.WriteValue = Convert.ToString(passwordHash);
             cpl.Add(pc);
 
             pc = pl.Find(x => x.Tag == "NEW_CHECK_DIAG");
@@ -1101,9 +1095,9 @@ namespace DradaRel
                 return false;
             }
 
-            uint n3 = CPassword.CalculateCheckCode(n2 & (cmd1 << 3));
+            uint checkCode = CPassword.CalculateCheckCode(passwordHash & (level << 3));
 
-            pc.WriteValue = Convert.ToString((n3));
+            pc.WriteValue = Convert.ToString(checkCode);
             cpl.Add(pc);
 
             writeCommands = CGlobal.PollQueue.WriteList;
@@ -1171,21 +1165,21 @@ namespace DradaRel
                             }
                             List<CXParam> pl = CXparams.AllParams;
                             List<CXParam> cpl = new List<CXParam>();
-                            uint cmd = 0;
+                            uint level = 0;
                             switch (CGlobal.Password.CurrentRole)
                             {
                                 case CPassword.OperatorRole.oper:
-                                    cmd = 1;
+                                    level = 1;
                                     break;
                                 case CPassword.OperatorRole.pov:
-                                    cmd = 2;
+                                    level = 2;
                                     break;
                                 case CPassword.OperatorRole.nal:
-                                    cmd = 3;
+                                    level = 3;
                                     break;
                             }
-                            uint n2 = CPassword.CalculatePasswordHash(CGlobal.Password.CurrentHash);
-                            uint n3 = CPassword.CalculateCheckCode(n2 & (cmd << 3));
+                            uint passwordHash = CPassword.CalculatePasswordHash(CGlobal.Password.CurrentHash);
+                            uint checkCode = CPassword.CalculateCheckCode(passwordHash & (level << 3));
 
                             CXParam pHash = pl.Find(x => x.Tag == "NEW_HASH_DIAG");
                             CXParam pLevel = pl.Find(x => x.Tag == "NEW_LEVEL_DIAG");
@@ -1200,11 +1194,11 @@ namespace DradaRel
                             cpl.Add(pCheck);
 
 
-                            uint n1 = CPassword.CalculatePasswordHash(CGlobal.Password.NewHash);
+                            uint newPasswordHash = CPassword.CalculatePasswordHash(CGlobal.Password.NewHash);
 
-                            pHash.WriteValue = n1.ToString();
-                            pLevel.WriteValue = cmd.ToString();
-                            pCheck.WriteValue = n3.ToString();
+                            pHash.WriteValue = newPasswordHash.ToString();
+                            pLevel.WriteValue = level.ToString();
+                            pCheck.WriteValue = checkCode.ToString();
                             List<ModbusCommand> writeCommands;
 
                             writeCommands = CGlobal.PollQueue.WriteList;
@@ -1215,8 +1209,8 @@ namespace DradaRel
                             CGlobal.PollQueue.GenerateWriteCmdList(cpl);
 
                             writeCommands = CGlobal.PollQueue.WriteList;
-                            ModbusCommand cmdd = writeCommands[0];
-                            if (!sendReceive(channel, cmdd, CGlobal.ModbusSpace))
+                            ModbusCommand cmd = writeCommands[0];
+                            if (!sendReceive(channel, cmd, CGlobal.ModbusSpace))
                                 MessageBox.Show(CGlobal.GetResourceValue("l_failedChangePassword"), CGlobal.GetResourceValue("l_mainWindowCaption"), MessageBoxButton.OK, MessageBoxImage.Hand);
                             else
                                 MessageBox.Show(CGlobal.GetResourceValue("l_successChangePassword"), CGlobal.GetResourceValue("l_mainWindowCaption"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -1272,7 +1266,7 @@ namespace DradaRel
                     CXparams.UpdateParamsList();
                     tagsListView.EndInit();
                 }
-                startCurrentOperration();
+                startCurrentOperation();
             }
             else
             {
@@ -1285,7 +1279,7 @@ namespace DradaRel
         private void KeyChange_Handler(object sender, RoutedEventArgs e)
         {
             CGlobal.CurrState.CurrentOperation = CCurrentState.Operation.ChangePassword;
-            startWorker(loadXPramsWorker);
+            startWorker(loadXParamsWorker);
         }
 
         private void startChangePasswordOperation()
@@ -1485,7 +1479,7 @@ namespace DradaRel
                     tagsListView.BeginInit();
                     CXparams.UpdateParamsList();
                     tagsListView.EndInit();
-                    startCurrentOperration();
+                    startCurrentOperation();
                     return;
                 }
                 CGlobal.Session.RememberSession(CGlobal.Settings, operPassword, nalPassword, povPassword, CGlobal.Password.CurrentRole);
@@ -1588,7 +1582,7 @@ namespace DradaRel
 
         private void DeleteSubGroup_Handler(object sender, RoutedEventArgs e)
         {
-            CGroup g; g = getGroupFromTreeView();
+            CGroup g = getGroupFromTreeView();
             if (g == null || !g.Editable || !(groupsTreeView.SelectedItem is CSubGroup)) return;
             CSubGroup s = (CSubGroup)groupsTreeView.SelectedItem;
             string msg = string.Format("{0} '{1}'?", CGlobal.GetResourceValue("l_wantRemoveSubgroup"), s.Caption);
@@ -1778,13 +1772,13 @@ namespace DradaRel
         private void RussianLanguageSelected(object sender, RoutedEventArgs e)
         {
             App.Language = App.RussianLang;
-            loadXParams((int)CXparams.XParams.XVersion);
+            loadXParams(CXparams.XParams.XVersion);
         }
 
         private void EnglishLanguageSelected(object sender, RoutedEventArgs e)
         {            
             App.Language = App.EnglishLang;
-            loadXParams((int)CXparams.XParams.XVersion);
+            loadXParams(CXparams.XParams.XVersion);
         }
 
         private void ShowAppSettings_Handler(object sender, RoutedEventArgs e)
@@ -1846,7 +1840,7 @@ namespace DradaRel
         private void ResetIPFiltration_Handler(object sender, RoutedEventArgs e)
         {
             CGlobal.CurrState.CurrentOperation = CCurrentState.Operation.ResetIPFilter;
-            startWorker(loadXPramsWorker);
+            startWorker(loadXParamsWorker);
         }
 
         private void resetIPFilterWorker_Handler(object sender, DoWorkEventArgs e)
@@ -1866,9 +1860,9 @@ namespace DradaRel
 
                 List<CXParam> paramsList = new List<CXParam>();
                 paramsList.Add(enablePar);
-                List<ModbusCommand> writeCommands = CGlobal.PollQueue.WriteList; ;
+                List<ModbusCommand> writeCommands = CGlobal.PollQueue.WriteList;
                 CGlobal.PollQueue.GenerateWriteCmdList(paramsList);
-                writeCommands = CGlobal.PollQueue.WriteList; ;
+                writeCommands = CGlobal.PollQueue.WriteList;
                 ModbusCommand cmd = writeCommands[0];
                 if (!sendReceive(channel, cmd, CGlobal.ModbusSpace))
                 {

@@ -53,7 +53,7 @@ namespace DradaRel
         /// False for a frame too short, a wrong CRC or transaction id, another unit id or function
         /// (an exception reply included); otherwise stores what the reply carries in mSpace.
         /// </summary>
-        public bool ProcessIncomnigData(byte[] buff, Modbus mSpace)
+        public bool ProcessIncomingData(byte[] buff, Modbus mSpace)
         {
             int offset;
             int length;

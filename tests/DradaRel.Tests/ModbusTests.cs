@@ -78,18 +78,18 @@ namespace DradaRel.Tests
 
                 Modbus m = new Modbus();
                 byte h = frame[0], l = frame[1];
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { h, (byte)(l + 1), 0, 0, 0, 7, 7, 3, 4, 1, 2, 3, 4 }, m));
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 7, 8, 3, 4, 1, 2, 3, 4 }, m));
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 7, 7, 4, 4, 1, 2, 3, 4 }, m));
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 5, 7, 3, 2, 0xAA, 0xBB }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { h, (byte)(l + 1), 0, 0, 0, 7, 7, 3, 4, 1, 2, 3, 4 }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { h, l, 0, 0, 0, 7, 8, 3, 4, 1, 2, 3, 4 }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { h, l, 0, 0, 0, 7, 7, 4, 4, 1, 2, 3, 4 }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { h, l, 0, 0, 0, 5, 7, 3, 2, 0xAA, 0xBB }, m));
                 Assert.Equal(0u, m.GetUInt32(0x0102));
 
-                Assert.True(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 7, 7, 3, 4, 0xAA, 0xBB, 0xCC, 0xDD }, m));
+                Assert.True(cmd.ProcessIncomingData(new byte[] { h, l, 0, 0, 0, 7, 7, 3, 4, 0xAA, 0xBB, 0xCC, 0xDD }, m));
                 Assert.Equal(0xAABBCCDDu, m.GetUInt32(0x0102));
 
                 // Without StrictCheck (the file reads) a reply of another length is stored as well.
                 cmd.StrictCheck = false;
-                Assert.True(cmd.ProcessIncomnigData(new byte[] { h, l, 0, 0, 0, 5, 7, 3, 2, 0x11, 0x22 }, m));
+                Assert.True(cmd.ProcessIncomingData(new byte[] { h, l, 0, 0, 0, 5, 7, 3, 2, 0x11, 0x22 }, m));
                 Assert.Equal(0x1122CCDDu, m.GetUInt32(0x0102));
             });
         }
@@ -106,10 +106,10 @@ namespace DradaRel.Tests
             {
                 Assert.Equal(expected, cmd.GetSendBuffer());
                 Modbus m = new Modbus();
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78, 0x81, 0x08 }, m));
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { 0x01, 0x83, 0x02, 0xC0, 0xF1 }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78, 0x81, 0x08 }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { 0x01, 0x83, 0x02, 0xC0, 0xF1 }, m));
                 Assert.Equal(0u, m.GetUInt32(0x10));
-                Assert.True(cmd.ProcessIncomnigData(new byte[] { 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78, 0x81, 0x07 }, m));
+                Assert.True(cmd.ProcessIncomingData(new byte[] { 0x01, 0x03, 0x04, 0x12, 0x34, 0x56, 0x78, 0x81, 0x07 }, m));
                 Assert.Equal(0x12345678u, m.GetUInt32(0x10));
             });
         }
@@ -124,14 +124,14 @@ namespace DradaRel.Tests
             {
                 Assert.Equal(new byte[] { 0x01, 0x10, 0x00, 0x05, 0x00, 0x02, 0x04, 0x01, 0x02, 0x03, 0x04, 0x92, 0x9F }, cmd.GetSendBuffer());
                 Modbus m = new Modbus();
-                Assert.True(cmd.ProcessIncomnigData(new byte[] { 0x01, 0x10, 0x00, 0x05, 0x00, 0x02, 0x51, 0xC9 }, m));
+                Assert.True(cmd.ProcessIncomingData(new byte[] { 0x01, 0x10, 0x00, 0x05, 0x00, 0x02, 0x51, 0xC9 }, m));
                 Assert.Equal(0x01020304u, m.GetUInt32(5));
             });
             withSettings(false, false, 1, () =>
             {
                 byte[] frame = cmd.GetSendBuffer();
                 Modbus m = new Modbus();
-                Assert.False(cmd.ProcessIncomnigData(new byte[] { frame[0], frame[1], 0, 0, 0, 6, 1, 0x10, 0, 6, 0, 2 }, m));
+                Assert.False(cmd.ProcessIncomingData(new byte[] { frame[0], frame[1], 0, 0, 0, 6, 1, 0x10, 0, 6, 0, 2 }, m));
                 Assert.Equal(0u, m.GetUInt32(5));
             });
         }
