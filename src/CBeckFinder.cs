@@ -134,36 +134,36 @@ namespace DradaRel
                         strContent = strContent.Replace(serial, "");
 
                         strContent = strContent.TrimStart(' ');
-                        serial = strContent.Substring(0, strContent.IndexOf(' '));
-                        cbi.DHCP = serial;
-                        strContent = strContent.Remove(0, serial.Length);
+                        string field = strContent.Substring(0, strContent.IndexOf(' '));
+                        cbi.DHCP = field;
+                        strContent = strContent.Remove(0, field.Length);
 
                         strContent = strContent.TrimStart(' ');
-                        serial = strContent.Substring(0, strContent.IndexOf(' '));
-                        cbi.IP = serial;
-                        strContent = strContent.Remove(0, serial.Length);
+                        field = strContent.Substring(0, strContent.IndexOf(' '));
+                        cbi.IP = field;
+                        strContent = strContent.Remove(0, field.Length);
 
                         strContent = strContent.TrimStart(' ');
-                        serial = strContent.Substring(0, strContent.IndexOf(' '));
-                        cbi.Netmask = serial;
-                        strContent = strContent.Remove(0, serial.Length);
+                        field = strContent.Substring(0, strContent.IndexOf(' '));
+                        cbi.Netmask = field;
+                        strContent = strContent.Remove(0, field.Length);
 
                         strContent = strContent.TrimStart(' ');
-                        serial = strContent.Substring(0, strContent.IndexOf(' '));
-                        cbi.Gateway = serial;
-                        strContent = strContent.Remove(0, serial.Length);
+                        field = strContent.Substring(0, strContent.IndexOf(' '));
+                        cbi.Gateway = field;
+                        strContent = strContent.Remove(0, field.Length);
 
                         strContent = strContent.TrimStart(' ');
                         // i is reused here because the purge loop above has finished with it.
                         i = strContent.IndexOf('\0');
-                        serial = strContent.Substring(0, i);
-                        cbi.Name = serial;
-                        strContent = strContent.Remove(0, serial.Length);
+                        field = strContent.Substring(0, i);
+                        cbi.Name = field;
+                        strContent = strContent.Remove(0, field.Length);
                         strContent = strContent.Replace("\0", "");
                         // Rtos is 6 characters starting at offset 4 of the text left after the
                         // name and NULs are removed.
-                        serial = strContent.Substring(4, 6);
-                        cbi.Rtos = serial;
+                        field = strContent.Substring(4, 6);
+                        cbi.Rtos = field;
                     }
                 }
             }

@@ -98,9 +98,7 @@ namespace DradaRel
              editable = System.Convert.ToBoolean(element.Attribute("editable").Value);
              plc = System.Convert.ToBoolean(element.Attribute("plc").Value);
 
-             XElement subgroupNode = element.Parent.Parent;
-             string n = element.Parent.Parent.Attribute("caption").Value + " - " + element.Parent.Attribute("caption").Value;
-             groupName = n;
+             groupName = element.Parent.Parent.Attribute("caption").Value + " - " + element.Parent.Attribute("caption").Value;
 
              // Descendants collects option elements nested at any depth under this element, in
              // document order.
@@ -390,15 +388,15 @@ namespace DradaRel
                  switch (type)
                  {
                      case "bmask":
-                         int P = 0;
-                         int p = point;
+                         int bit = 0;
+                         int mask = point;
 
-                         while (p > 1)
+                         while (mask > 1)
                          {
-                             P++;
-                             p = p >> 1;
+                             bit++;
+                             mask = mask >> 1;
                          }
-                         return address.ToString() + "." + P.ToString();
+                         return address.ToString() + "." + bit.ToString();
 
                      default:
                          return address.ToString();

@@ -93,7 +93,7 @@ namespace DradaRel
                 comPort.DiscardInBuffer();
                 comPort.DiscardOutBuffer();
                 comPort.Write(buff, 0, buff.Length);
-                return true; ;
+                return true;
             }
             catch
             {
@@ -136,9 +136,9 @@ namespace DradaRel
 			}
 
 			if( i == 0)	return null;
-			byte[] lolo = new byte[i];
-			for( int j = 0; j < lolo.Length; j++ )	lolo[j] = buff[j];
-			return lolo;
+			byte[] result = new byte[i];
+			for( int j = 0; j < result.Length; j++ )	result[j] = buff[j];
+			return result;
         }
 
         public Parity parity;
@@ -253,9 +253,9 @@ namespace DradaRel
                 if (tcpStream.DataAvailable)
                 {
 					int n = tcpStream.Read(buff, 0, buff.Length);
-					byte[] lolo = new byte[n];
-					for( int i = 0; i < lolo.Length; i++ )	lolo[i] = buff[i];
-					return lolo;
+					byte[] result = new byte[n];
+					for( int i = 0; i < result.Length; i++ )	result[i] = buff[i];
+					return result;
                 }
                 else return null;
             }

@@ -14,7 +14,7 @@ namespace DradaRel
             {
                 bool state = (bool)value;
                 if (state) return Visibility.Visible;
-                else return Visibility.Hidden; ;
+                else return Visibility.Hidden;
             }
             else throw new NotImplementedException();
         }

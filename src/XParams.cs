@@ -33,10 +33,10 @@ namespace DradaRel
             langPack = null;
             // Only en-US loads a dictionary; any other language leaves langPack null, so callers
             // get their default text.
-            if (CGlobal.Settings.Language == "ru-RU")
+            if (CGlobal.Settings.Language == CGlobal.RU)
             {
             }
-            else if (CGlobal.Settings.Language == "en-US")
+            else if (CGlobal.Settings.Language == CGlobal.EU)
                 try
                 {
                     // The file is chosen by template version, e.g. version 3 reads
@@ -102,7 +102,7 @@ namespace DradaRel
         }
 
         //сравнение параметров по адресу
-        private int CompareParamsAdresses(CXParam x, CXParam y)
+        private int CompareParamsAddresses(CXParam x, CXParam y)
         {
             if (x == null)
             {
@@ -123,7 +123,7 @@ namespace DradaRel
             ModbusRegions.Clear();
             // AllParams builds a new list, so sorting it leaves the group order untouched.
             List<CXParam> sortedParams = AllParams;
-            sortedParams.Sort(CompareParamsAdresses);
+            sortedParams.Sort(CompareParamsAddresses);
             CModbusRegion region = null;
             int i = 0;
             // Sorted by address, each parameter either opens a region, extends the current one
@@ -282,12 +282,12 @@ namespace DradaRel
                 node.AppendChild(newVal);
                 root.AppendChild(node);
             }
-            string sss = docNew.InnerXml;
+            string xmlText = docNew.InnerXml;
             // Every comma in the whole document text becomes a period, not only in values, so
             // "3,5" is saved as "3.5". The text is then parsed again into a fresh document.
-            sss = sss.Replace(",", ".");
+            xmlText = xmlText.Replace(",", ".");
             docNew = new XmlDocument();
-            docNew.LoadXml(sss);
+            docNew.LoadXml(xmlText);
             
             return docNew;
         }
@@ -329,15 +329,15 @@ namespace DradaRel
            else doc.Load(path);
 
             
-            XmlNode my_nn = CXML.getRootNode(doc);
+            XmlNode rootNode = CXML.getRootNode(doc);
             List<CXParam> allParams = AllParams;
 
-            foreach (XmlNode fff in my_nn.ChildNodes)
+            foreach (XmlNode saveParam in rootNode.ChildNodes)
             {
-                XmlNode aaa = CXML.getNodeByName(fff, "idx");
-                XmlNode bbb = CXML.getNodeByName(fff, "newval");
-                string tagname = aaa.InnerText;
-                string Value = bbb.InnerText;
+                XmlNode idx = CXML.getNodeByName(saveParam, "idx");
+                XmlNode newVal = CXML.getNodeByName(saveParam, "newval");
+                string tagname = idx.InnerText;
+                string Value = newVal.InnerText;
 
                 CXParam param = allParams.Find(x => x.Tag == tagname);
                 if (param == null)
@@ -365,12 +365,12 @@ namespace DradaRel
         public static void LoadConfig(XPathNavigator nav)
         {
             List<CXParam> allParams = AllParams;
-            foreach (XPathNavigator fff in nav.SelectChildren("saveparam", ""))
+            foreach (XPathNavigator saveParam in nav.SelectChildren("saveparam", ""))
             {
-                XPathNavigator aaa = fff.SelectSingleNode("idx");
-                XPathNavigator bbb = fff.SelectSingleNode("newval");
-                string tagname = aaa.Value;
-                string Value = bbb.Value;
+                XPathNavigator idx = saveParam.SelectSingleNode("idx");
+                XPathNavigator newVal = saveParam.SelectSingleNode("newval");
+                string tagname = idx.Value;
+                string Value = newVal.Value;
 
                 CXParam param = allParams.Find(x => x.Tag == tagname);
                 if (param == null)
@@ -479,9 +479,7 @@ namespace DradaRel
             }
             parentElement.Add(param);
 
-            CXParam paramInst = new CXParam(param);
-
-            return paramInst;
+            return new CXParam(param);
         }
 
         //преобразование одного узла с описанием подгруппы из оригинального xml в объектную модель
